@@ -841,7 +841,7 @@ namespace MelbeTix {
 				if (System.Enum.IsDefined(typeof(CommonLanguage), language)) {
 					return language;
 				}
-				return CommonLanguage.ENGLISH;
+				return CommonLanguage.English;
 			}
 		}
 	}
