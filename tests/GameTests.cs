@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using MelbeTix;
 using UnityEngine;
@@ -71,8 +72,9 @@ public class GameTests : Platform {
 		Start();
 		Assert.True(SolraLio.Game.Items[1].Purchased);
 		Assert.True(SolraLio.Game.FullVersionPurchased);
-		Assert.DoesNotContain("page:", Page(RuntimePlatform.LinuxPlayer, () => { ItemsManager.PurchaseItem(2); ItemsManager.PurchaseFullVersion(); }));
-		string page = Page(RuntimePlatform.OSXWebPlayer, () => { ItemsManager.PurchaseItem(2); ItemsManager.PurchaseFullVersion(); });
+		Action purchase = () => { ItemsManager.PurchaseItem(2); ItemsManager.PurchaseFullVersion(); };
+		Assert.DoesNotContain("page:", Page(RuntimePlatform.LinuxPlayer, purchase));
+		string page = Page(RuntimePlatform.OSXWebPlayer, purchase);
 		Assert.Contains("page: purchaseItem(2)", page);
 		Assert.Contains("page: purchaseFullVersion()", page);
 	}

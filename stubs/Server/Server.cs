@@ -193,8 +193,9 @@ namespace MelbeTix.Server {
 			case "chat/joinChannel.do":
 				return Join("group/" + Number(f["ownerId"]), Number(f["member"]));
 			case "chat/removeUser.do":
-				Lobby("game/" + f["lobbyKey"]).Remove(Number(f["userId"]));
-				return new JArray(Lobby("game/" + f["lobbyKey"]));
+				SortedSet<long> lobby = Lobby("game/" + f["lobbyKey"]);
+				lobby.Remove(Number(f["userId"]));
+				return new JArray(lobby);
 			}
 			throw new Refusal("UNKNOWN_ACTION", "No such action: " + action);
 		}
@@ -229,9 +230,10 @@ namespace MelbeTix.Server {
 			return new JArray(game["items"].Select(i => With(i, "purchased", user != null && user.Purchases.Contains((int) i["id"]))));
 		}
 
-		JArray Join(string lobby, long userId) {
-			Lobby(lobby).Add(userId);
-			return new JArray(Lobby(lobby));
+		JArray Join(string key, long userId) {
+			SortedSet<long> lobby = Lobby(key);
+			lobby.Add(userId);
+			return new JArray(lobby);
 		}
 
 		SortedSet<long> Lobby(string key) {
