@@ -110,8 +110,7 @@ namespace MelbeTix.Server {
 				if (fields["_sig"] != Signature(action, fields)) {
 					throw new Refusal("INVALID_SIGNATURE", "The signature does not match the request.");
 				}
-				Player caller = players.Find(p => p.Id.ToString() == fields["_user_id"] && p.Secret == fields["_user_secret"]);
-				return new JObject { { "success", true }, { "errorCode", "" }, { "result", Act(action, fields, caller) } };
+				return new JObject { { "success", true }, { "errorCode", "" }, { "result", Act(action, fields, Holder(fields["_user_id"], fields["_user_secret"])) } };
 			} catch (Exception e) {
 				Refusal refusal = e as Refusal;
 				return new JObject { { "success", false }, { "errorCode", refusal != null ? refusal.Code : "BAD_REQUEST" }, { "errorMessage", e.Message } };
@@ -131,7 +130,7 @@ namespace MelbeTix.Server {
 		JToken Act(string action, NameValueCollection f, Player caller) {
 			switch (action) {
 			case "systemSetting/initSolraLio.do":
-				return Start(players.Find(p => p.Id.ToString() == f["userId"] && p.Secret == f["userSecret"]));
+				return Start(Holder(f["userId"], f["userSecret"]));
 			case "systemSetting/login.do":
 				return Start(players.Find(p => p.Name == f["userName"] && p.Password == f["password"])
 					?? throw new Refusal("INVALID_LOGIN", "Wrong user name or password."));
@@ -241,6 +240,11 @@ namespace MelbeTix.Server {
 				lobbies[key] = new SortedSet<long>();
 			}
 			return lobbies[key];
+		}
+
+		// The user with that id and secret, or null.
+		Player Holder(string id, string secret) {
+			return players.Find(p => p.Id.ToString() == id && p.Secret == secret);
 		}
 
 		Player Find(long id) {
