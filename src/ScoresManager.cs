@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 using Jayrock.Json.Conversion;
 
@@ -93,7 +94,7 @@ namespace MelbeTix {
 				request.AddField ("mode", mode);
 
 			if (gameRoomId > 0)
-				request.AddField ("gameRoomId", (float)gameRoomId);
+				request.AddField ("gameRoomId", gameRoomId);
 			
 			return request.Send ();
 			
@@ -132,9 +133,8 @@ namespace MelbeTix {
 
 			MuseRequest request = new MuseRequest ("game/updateScore.do");
 			
-			// The entry id is sent under the name "gamerId" and also passes through float, so
-			// large ids lose precision the same way as gameRoomId.
-			request.AddField ("gamerId", (float)scoreEntryId);
+			// The entry id is sent under the name "gamerId".
+			request.AddField ("gamerId", scoreEntryId);
 			request.AddField ("score", score.ToString());
 			// The WWW is not returned, so callers have no way to learn whether the update
 			// succeeded.
@@ -247,7 +247,7 @@ namespace MelbeTix {
 					if (json["score"]!=null) {
 						// A score is optional per entry; when it is absent, the user keeps
 						// whatever Score the import gave it.
-						user.Score =  float.Parse(json["score"].ToString());
+						user.Score =  float.Parse(Convert.ToString(json["score"], CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
 					}
 					
 					user.Rank = int.Parse (json["rank"].ToString());

@@ -329,6 +329,7 @@ namespace MelbeTix {
 				try {
    					StreamReader sr = new StreamReader (Application.dataPath + "/basePath.txt");
 					basePath = sr.ReadLine();
+					sr.Close();
 					Debug.Log("standalone, load basepath from file = " + basePath);
 				} catch (Exception e) {
 					Debug.Log(e);
@@ -720,6 +721,11 @@ namespace MelbeTix {
 			AddField(key, value.ToString());
 		}
 		
+		/// <summary>Adds a long field, such as a user id, with all its digits.</summary>
+		public void AddField(string key, long value) {
+			AddField(key, value.ToString());
+		}
+		
 		public void AddField(string key, float value) {
 			AddField(key, value.ToString());			
 		}
@@ -912,7 +918,7 @@ namespace MelbeTix {
 				+ ",channelId=" + channelId + ",standaloneVersion=" + standaloneVersion
 				+ ",fullVersionPurchased=" + fullVersionPurchased
 				+ ",items=[";
-			foreach (MuseItem item in items) {
+			foreach (MuseItem item in items ?? new MuseItem[0]) {
 				ret = ret + item.Id + ":" + item.Name 
 						+ (item.Purchased ? "-PURCHASED" : "") + ",";
 			}

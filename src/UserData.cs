@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using UnityEngine;
 
 namespace MelbeTix {
@@ -126,7 +127,7 @@ namespace MelbeTix {
 			if (value != null) {
 				try {
 					
-					return float.Parse (value.ToString ());
+					return float.Parse (Convert.ToString (value, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
 					
 				} catch {}
 			}
@@ -392,9 +393,9 @@ namespace MelbeTix {
 				MuseRequest request = new MuseRequest ("game/updateUserData.do");
 
 				foreach (string key in this.data.Keys) {
-					// A key whose stored value is null makes ToString throw, which stops the send
-					// before anything goes out.
-					request.AddField (key, data[key].ToString());
+					// A null value is sent as empty text; numbers are written with a dot, as
+					// GetFloat reads them.
+					request.AddField (key, Convert.ToString (data[key], CultureInfo.InvariantCulture));
 				}
 
 				request.Send ();

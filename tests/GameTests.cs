@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using MelbeTix;
 using UnityEngine;
 using Xunit;
@@ -35,6 +37,8 @@ public class GameTests : Platform {
 		long entry = ScoresManager.SaveScoreHandler(Call(ScoresManager.SaveScore(4, "sprint", 50)));
 		Assert.True(entry > 0);
 		ScoresManager.UpdateScore(entry, 70);
+		ScoresManager.UpdateScore(16777217, 80);
+		Assert.Equal("16777217", Server.LastRequest["gamerId"]);
 		Assert.Equal(70f, ScoresManager.GetTopUsersHandler(Call(ScoresManager.GetTopUsers(4, "sprint", ScoresManager.TimeSpan.ALL_TIME, 5)))[0].Score);
 		Call(ScoresManager.SaveScore(4, "sprint", 10, 5));
 		Assert.Equal("5", Server.LastRequest["gameRoomId"]);
@@ -87,10 +91,18 @@ public class GameTests : Platform {
 		SolraLio.UserData.SetFloat("best", 2.5f, UserData.SetNumberLogic.REPLACE_IF_BIGGER);
 		SolraLio.UserData.SetString("nick", "cc");
 		SolraLio.UserData.SetBool("music", true);
+		SolraLio.UserData.SetString("note", null);
+		Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
 		SolraLio.UserData.Update();
 		Start();
 		Assert.Equal(8, SolraLio.UserData.GetInt("coins"));
 		Assert.Equal(2.5f, SolraLio.UserData.GetFloat("best"));
+		Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+		try {
+			Assert.Equal(2.5f, SolraLio.UserData.GetFloat("best"));
+		} finally {
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
+		}
 		Assert.Equal("cc", SolraLio.UserData.GetString("nick"));
 		Assert.True(SolraLio.UserData.GetBool("music"));
 	}
@@ -100,7 +112,7 @@ public class GameTests : Platform {
 		SignIn("alice", "wonderland");
 		Assert.Equal(new[] { 1L }, Members(ChatManager.JoinChat()));
 		Assert.Equal(new[] { 1L }, Members(ChatManager.JoinGameChat(3)));
-		Assert.Equal(new[] { 1L }, Members(ChatManager.JoinChannel(2, 1)));
+		Assert.Equal(new[] { 16777217L }, Members(ChatManager.JoinChannel(2, 16777217)));
 		Assert.Equal(new[] { 1L }, Members(ChatManager.JoinChannel(0, 1)));
 		Assert.Empty(Members(ChatManager.RemoveUser(1, 0)));
 		Event.current = new Event { type = EventType.KeyDown, keyCode = KeyCode.Return };

@@ -265,9 +265,9 @@ namespace MelbeTix.Server {
 			return copy;
 		}
 
-		// Ids that the library sends through float may come as "1E+07".
+		// An id as the library sends it.
 		static long Number(string text) {
-			return (long) double.Parse(text, CultureInfo.InvariantCulture);
+			return long.Parse(text, CultureInfo.InvariantCulture);
 		}
 	}
 }
