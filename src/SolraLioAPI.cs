@@ -29,10 +29,10 @@ namespace MelbeTix {
 
 		public static string Encrypt(string plainText) {
 			byte[] clearText = Encoding.UTF8.GetBytes(plainText);    
-			RijndaelManaged tdes = new RijndaelManaged();
-			tdes.Mode = CipherMode.CFB;
+			RijndaelManaged rijndael = new RijndaelManaged();
+			rijndael.Mode = CipherMode.CFB;
 
-			ICryptoTransform crypt = tdes.CreateEncryptor(Pass_Phrase, Init_Vector);
+			ICryptoTransform crypt = rijndael.CreateEncryptor(Pass_Phrase, Init_Vector);
 
 			MemoryStream ms = new MemoryStream();
 			CryptoStream encStream = new CryptoStream(ms, crypt, 
@@ -53,10 +53,10 @@ namespace MelbeTix {
 			try
 			{
 				byte[] cipherBytes = Convert.FromBase64String(cipherText);
-				RijndaelManaged tdes = new RijndaelManaged();
-				tdes.Mode = CipherMode.CFB;
+				RijndaelManaged rijndael = new RijndaelManaged();
+				rijndael.Mode = CipherMode.CFB;
 
-				ICryptoTransform crypt = tdes.CreateDecryptor(Pass_Phrase, Init_Vector);
+				ICryptoTransform crypt = rijndael.CreateDecryptor(Pass_Phrase, Init_Vector);
 				MemoryStream ms = new MemoryStream(cipherBytes);
 				CryptoStream decStream = new CryptoStream(ms, crypt, 
 						CryptoStreamMode.Read);
