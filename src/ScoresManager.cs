@@ -234,7 +234,7 @@ namespace MelbeTix {
 				Jayrock.Json.JsonArray array =response.getResultAsArray();
 				
 				// The array is sized from the response, so each element fills exactly one slot.
-				MuseUser[] muser = new MuseUser[array.Count];
+				MuseUser[] users = new MuseUser[array.Count];
 
 				int i = 0;
 
@@ -252,12 +252,12 @@ namespace MelbeTix {
 					
 					user.Rank = int.Parse (json["rank"].ToString());
 
-					muser[i++] = user;
+					users[i++] = user;
 
 				}
 
 							
-				return muser;
+				return users;
 
 			} else {
 				return null;

@@ -522,9 +522,9 @@ namespace MelbeTix {
 				ArrayList user_list = new ArrayList();
 				JsonArray ary = response.getResultAsArray();
 				foreach (JsonObject aFriend in ary) {
-					MuseUser aU = JsonConvert.Import(typeof(MuseUser), aFriend.ToString()) as MuseUser;
-					if (aU != null) {
-						user_list.Add(aU);
+					MuseUser friend = JsonConvert.Import(typeof(MuseUser), aFriend.ToString()) as MuseUser;
+					if (friend != null) {
+						user_list.Add(friend);
 					}
 				}
 				return user_list;
