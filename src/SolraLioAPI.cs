@@ -44,9 +44,7 @@ namespace MelbeTix {
 			ms.Close();
 			encStream.Close();
 
-			string result = Convert.ToBase64String(cipherText);
-
-			return result;
+			return Convert.ToBase64String(cipherText);
 		}
 
 		public static string Decrypt(string cipherText) {
@@ -66,9 +64,7 @@ namespace MelbeTix {
 				ms.Close();
 				decStream.Close();
 
-				string result = Encoding.UTF8.GetString(plainText, 0, decryptedCount);
-
-				return result;
+				return Encoding.UTF8.GetString(plainText, 0, decryptedCount);
 			} catch (Exception e) {
 				Debug.LogWarning("Failed to decrypt");
 				return null;
@@ -550,8 +546,7 @@ namespace MelbeTix {
 			if (User != null) {
 				MuseRequest req = new MuseRequest("friend/isFriend.do");
 				req.AddField("targetUserId", targetUserId);
-				WWW w = req.Send();
-				return w;
+				return req.Send();
 			} else {
 				return null;
 			}
